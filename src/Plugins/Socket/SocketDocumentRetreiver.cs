@@ -1,0 +1,20 @@
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+
+namespace Plugins.Socket
+{
+    public class SocketDocumentRetreiver : IDocumentRetreiver
+    {
+        private DocumentSocketServer _socket;
+
+        public SocketDocumentRetreiver()
+        {
+            _socket = new DocumentSocketServer();
+        }
+
+        public DocumentInfo GetDocument(ApplicationInfo application)
+        {
+            return DocumentSocketServer.GetDocument(application.ProcessName, application.ProcessId);
+        }
+    }
+}
