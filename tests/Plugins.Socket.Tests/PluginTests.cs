@@ -55,7 +55,7 @@ namespace Plugins.Socket.Tests
             Assert.Equal("https://example.org/", document.DocumentName);
         }
 
-        /// <summary>Job 3: a message with only a URL is the "domain" document, found by the mapped name.</summary>
+        /// <summary>Job 3: a message with only a URL is the "domain" document of its host, found by the mapped name.</summary>
         [Fact]
         public void Document_UrlOfMessageWithoutIdIsTheDomainDocumentOfMappedProcess()
         {
@@ -64,6 +64,7 @@ namespace Plugins.Socket.Tests
             DocumentInfo document = Until(() => Document("chrome", 4242), found => found != null);
             Assert.Equal("domain", document.DocumentType);
             Assert.Equal("https://example.com/a", document.DocumentName);
+            Assert.Equal("example.com", document.DocumentGroupName);
             Assert.Equal("A", document.Title);
         }
 

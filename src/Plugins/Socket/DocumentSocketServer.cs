@@ -137,7 +137,7 @@ namespace Plugins.Socket
         {
             if (documentType != null)
             {
-                if (documentType == "website")
+                if (documentType == "website" || documentType == "domain")
                 {
                     var result = UrlHelper.ExtractUrl(documentName);
                     if (result != null)
