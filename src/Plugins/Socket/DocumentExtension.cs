@@ -23,8 +23,7 @@ namespace Plugins.Socket
         /// <param name="e">The <see cref="MessageEventArgs"/> instance containing the event data.</param>
         protected override void OnMessage(MessageEventArgs e)
         {
-            var browserState = JsonConvert.DeserializeObject<BrowserMessage>(e.Data);
-            BrowserMessage data = browserState;
+            BrowserMessage data = JsonConvert.DeserializeObject<BrowserMessage>(e.Data);
             if (data.ProcessId == null) { 
                 DocumentSocketServer.DocumentCacheByProcessName
                 [data.ProcessName.ToLower()] = data;

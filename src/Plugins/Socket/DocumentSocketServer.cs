@@ -109,10 +109,7 @@ namespace Plugins.Socket
         /// <param name="document">Browser document to convert.</param>
         private static DocumentInfo ConvertUrlToDocumentInfo(BrowserMessage document)
         {
-            BrowserMessage parameters = document;
-            string url = document.Url;
-
-            parameters.Document = url;
+            document.Document = document.Url;
             document.DocumentType = "domain";
             return ConvertToDocumentInfo(document);
         }
