@@ -60,7 +60,7 @@ namespace Plugins.Socket
                 AutoReset = true, 
                 Interval = 300000 
             };
-            timer.Elapsed += TimerTimeTrick;
+            timer.Elapsed += TimerTick;
             timer.Start();
             CreateSocket();
 
@@ -180,7 +180,7 @@ namespace Plugins.Socket
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="ElapsedEventArgs"/> instance containing the event data.</param>
-        private void TimerTimeTrick(object sender, ElapsedEventArgs e)
+        private void TimerTick(object sender, ElapsedEventArgs e)
         {
             CreateSocket();
         }
