@@ -41,7 +41,7 @@ namespace Plugins.Socket
         /// </summary>
         public DocumentSocketServer()
         {
-            _lastPortNo = 9010;
+            _basePortNo = 9010;
             DocumentCacheByProcessName = new LruCache<string, BrowserMessage>(
                 null, 
                 TimeSpan.FromMinutes(10), 
@@ -196,14 +196,14 @@ namespace Plugins.Socket
                 try
                 {
                     // Start WebSocket server on e.g. ws://localhost:9010/manictime/
-                    _server = new WebSocketServer("ws://localhost:" + (_lastPortNo + i).ToString());
+                    _server = new WebSocketServer("ws://localhost:" + (_basePortNo + i).ToString());
                     _server.Log.Level = LogLevel.Warn;
                     _server.Log.Output = (args, str) => {
                         ApplicationLog.WriteError(new Exception(args.ToString()));
                     };
                     _server.AddWebSocketService<DocumentExtension>("/manictime");
                     _server.Start();
-                    ApplicationLog.WriteInfo("Starting websocket server on: " + "ws://localhost:" + (_lastPortNo + i).ToString());
+                    ApplicationLog.WriteInfo("Starting websocket server on: " + "ws://localhost:" + (_basePortNo + i).ToString());
                 }
                 catch (Exception ex)
                 {
@@ -218,7 +218,7 @@ namespace Plugins.Socket
         /// <summary>
         /// Base port number of the server.
         /// </summary>
-        private int _lastPortNo;
+        private int _basePortNo;
         /// <summary>
         /// Reference the WebSocket server.
         /// </summary>
